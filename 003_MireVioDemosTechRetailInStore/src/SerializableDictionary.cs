@@ -163,7 +163,7 @@ namespace MireVio.Demos.TechRetailInStore
             }
         }
         
-        public static implicit operator SerializableDictionary<K, V>(Dictionary<K, V> source) => new SerializableDictionary<K, V>(source);
+        public static implicit operator SerializableDictionary<K, V>(Dictionary<K, V> source) => new SerializableDictionary<K, V>((IDictionary<K, V>)source);
         /// <summary>
         /// A null source throws here rather than yielding null.
         /// </summary>

@@ -76,6 +76,9 @@ namespace MireVio.Demos.TechRetailInStore.UI
                 {
                     if (button != null)
                     {
+                        // Hidden at once so its outline leaves the selection group before the
+                        // rebind's AutoUpdate; Destroy only takes effect at the end of the frame.
+                        button.gameObject.SetActive(false);
                         Destroy(button.gameObject);
                     }
                 }

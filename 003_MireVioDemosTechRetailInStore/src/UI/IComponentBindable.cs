@@ -4,6 +4,7 @@ namespace MireVio.Demos.TechRetailInStore.UI
 {
     /// <summary>
     /// Represents a UI component that can be bound to a UnityEngine.Component
+    /// Non-generic base so the binder can gather all bindables in one query.
     /// </summary>
     public interface IComponentBindable : IBindableObject
     {

@@ -85,6 +85,11 @@ namespace MireVio.Demos.TechRetailInStore.UI
 
         public void OnShown(SelectionOutline selection)
         {
+            // An outline that has left the group, such as a deleted button's, hides no one.
+            if (!members.Contains(selection))
+            {
+                return;
+            }
             // Keeps a single outline visible: all the others are hidden, and destroyed members are
             // skipped.
             foreach(var member in members)
