@@ -1,12 +1,46 @@
+using System;
+using System.Collections;
+using MireVio.Blocks;
 using UnityEngine;
 
 namespace MireVio.Demos.TechRetailInStore
 {
     /// <summary>
-    /// Holds no members; adding it to a scene has no effect.
+    /// Steps its object through every configuration; for each one it takes a screenshot, uploads it
+    /// as a hologram and reports the configuration with both progresses once the upload completes.
     /// </summary>
     public class CaptureAllConfigurations : MonoBehaviour
     {
+        [SerializeField]
+        private CustomizableGameObject target;
 
+        /// <summary>
+        /// Identifies the latest capture run, so listeners can group what one run reports.
+        /// </summary>
+        public Guid RunId { get; private set; }
+
+        public event Action<ConfigurationId, ScreenshotProgress, BlockUploadProgress> onCapture;
+
+        public void CaptureAll()
+        {
+            StartCoroutine(CaptureAllCoroutine());
+        }
+
+        private IEnumerator CaptureAllCoroutine()
+        {
+            RunId = Guid.NewGuid();
+            foreach (var id in target.ApplyAllCombinations())
+            {
+                // Waits a frame so the screenshot shows the configuration just applied.
+                yield return null;
+                var screenshot = BlocksClient.TakeScreenshot(HologramCamera.Instance);
+                var upload = BlocksClient.Upload(screenshot, id.ToString());
+                while (!upload.IsDone)
+                {
+                    yield return null;
+                }
+                onCapture?.Invoke(id, screenshot, upload);
+            }
+        }
     }
 }

@@ -17,17 +17,32 @@ namespace MireVio.Demos.TechRetailInStore.QRCodes
 
         private void OnEnable()
         {
+            captureHelper.onCapture += OnCapture;
         }
 
         private void OnDisable()
         {
+            captureHelper.onCapture -= OnCapture;
         }
 
         /// <summary>
-        /// Capture callback; it currently leaves all state unchanged.
+        /// Capture callback, raised once the upload has completed: saves the QR code of the hologram's
+        /// permalink as a PNG named for the configuration and, when enabled, adds the hologram to the
+        /// dictionary of the capture run.
         /// </summary>
         private void OnCapture(ConfigurationId id, ScreenshotProgress screenshot, BlockUploadProgress upload)
         {
+            SaveQRCode(upload.hologram.permalink, $"Assets/Generated QR Codes/{id}.png");
+
+            if (createBlocksHologramDictionary)
+            {
+                if (!dictionaries.TryGetValue(captureHelper.RunId, out var dictionary))
+                {
+                    dictionary = ScriptableObject.CreateInstance<BlocksHologramDictionary>();
+                    dictionaries.Add(captureHelper.RunId, dictionary);
+                }
+                dictionary.Add(id, upload.hologram);
+            }
         }
 
         private void SaveQRCode(string blockURL, string filePath)
