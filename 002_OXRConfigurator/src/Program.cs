@@ -52,7 +52,7 @@ namespace OXR_Configurator
             {
                 try
                 {
-                    ServiceController sc = new ServiceController("UltraleapTracking");
+                    ServiceController sc = new ServiceController("EvtatorTracking");
                     if (args[0] == "RESTARTSERVICE")
                     {
                         // Stop() throws when the service is already stopped, so it is only called
