@@ -14,7 +14,6 @@ public static class QRCodeEncodeController
     private const int Success = 0;
     private const int EmptyText = 1;
     private const int TextTooLong = 2;
-    private const int BadSize = 3;
 
     /// <summary>
     /// Draws the code of text into a new size x size texture, dark modules black and light ones white.
@@ -26,8 +25,6 @@ public static class QRCodeEncodeController
         texture = null;
         if (string.IsNullOrEmpty(text))
             return EmptyText;
-        if (size <= 0)
-            return BadSize;
 
         QRCodeData data;
         try
@@ -66,7 +63,6 @@ public static class QRCodeEncodeController
             case Success: return "No error.";
             case EmptyText: return "The text to encode is empty.";
             case TextTooLong: return "The text is too long for a QR code.";
-            case BadSize: return "The texture size must be positive.";
             default: return $"Unknown error code {code}.";
         }
     }
