@@ -242,6 +242,7 @@ namespace PridaRen
 
             TrayLogs.Log("PridaRen is exiting...");
             TrayLogs.Log("===========================");
+            _trayIcon.Visible = false;
             Application.Exit();
         }
 

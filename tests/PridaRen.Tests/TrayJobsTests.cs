@@ -106,6 +106,7 @@ namespace PridaRen.Tests
             StartTray();
             Click("Quit Service");
             Until(() => service.Status == ServiceControllerStatus.Stopped && Shows("Service Status: Stopped"));
+            Assert.False(Icon.Visible);
         }
 
         [Fact]
