@@ -14,6 +14,10 @@ namespace MireVio.Demos.TechRetailInStore
         [SerializeField]
         private CustomizableGameObject target;
 
+        [Min(0)]
+        [SerializeField]
+        private float screenshotDelay = 1.0f;
+
         /// <summary>
         /// Identifies the latest capture run, so listeners can group what one run reports.
         /// </summary>
@@ -31,8 +35,9 @@ namespace MireVio.Demos.TechRetailInStore
             RunId = Guid.NewGuid();
             foreach (var id in target.ApplyAllCombinations())
             {
-                // Waits a frame so the screenshot shows the configuration just applied.
-                yield return null;
+                // Waits so the screenshot shows the configuration just applied, after any colour fade
+                // it started (CustomizableObjectDoTweenEnabler's takes 0.5 s) has ended.
+                yield return new WaitForSeconds(screenshotDelay);
                 var screenshot = BlocksClient.TakeScreenshot(HologramCamera.Instance);
                 var upload = BlocksClient.Upload(screenshot, id.ToString());
                 while (!upload.IsDone)

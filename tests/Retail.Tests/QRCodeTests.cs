@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using MireVio;
 using MireVio.Blocks;
 using MireVio.Demos.TechRetailInStore;
+using MireVio.Demos.TechRetailInStore.Controls;
 using MireVio.Demos.TechRetailInStore.QRCodes;
 using MireVio.Demos.TechRetailInStore.QRCodes.UI;
 using MireVio.Demos.TechRetailInStore.UI;
@@ -20,7 +22,15 @@ namespace Retail.Tests
     {
         private static CustomizableGameObject Product(GameObject root, BlocksHologramDictionary codes, params int[] optionCounts)
         {
-            var parts = optionCounts.Select((n, i) => (CustomizablePart)RetailJobTests.Part(root, "Part " + i, Enumerable.Repeat(Color.white, n).ToArray())).ToArray();
+            // Each part colours its own renderer, a different red per option.
+            var parts = optionCounts.Select((n, i) =>
+            {
+                var renderer = Add<MeshRenderer>(Go("Part " + i, root));
+                renderer.sharedMaterials = new[] { new Material() };
+                var part = RetailJobTests.Part(renderer.gameObject, "Colour", Enumerable.Range(0, n).Select(o => new Color(1f / (o + 1), 0, 0)).ToArray());
+                Set(part, "targets", new[] { new ColorPresetCustomizablePart.RuntimeTargetMaterial { renderer = renderer } });
+                return (CustomizablePart)part;
+            }).ToArray();
             return Add<CustomizableGameObject>(root, "parts", parts, "qrCodeCollection", codes);
         }
 
@@ -77,12 +87,20 @@ namespace Retail.Tests
                 var root = Go("Scene");
                 Add<HologramCamera>(Go("Hologram Camera", root));
                 var product = Product(Go("Watch", root), null, 2, 2);
+                Add<CustomizableObjectDoTweenEnabler>(product.gameObject, "target", product);
                 var capture = Add<CaptureAllConfigurations>(Go("Capture", root), "target", product);
                 var generator = Add<ConfigurationQRCodeGenerator>(capture.gameObject, "captureHelper", capture, "textureSize", 128);
+                // Each screenshot must show its configuration's presets, not a fade still under way.
+                var unfinished = new List<string>();
+                capture.onCapture += (id, screenshot, upload) =>
+                {
+                    if (product.Cast<ColorPresetCustomizablePart>().Where((p, i) => Mat(p.Targets.First().renderer, 0).color != p.GetColor(id[i])).Any())
+                        unfinished.Add(id.ToString());
+                };
                 root.SetActive(true);
 
                 capture.CaptureAll();
-                Player.RunSeconds(1);
+                Player.RunSeconds(5);
 
                 var ids = new[] { "0-0", "1-0", "0-1", "1-1" };
                 foreach (var id in ids)
@@ -96,6 +114,7 @@ namespace Retail.Tests
                 Assert.Equal(capture.RunId, Assert.Single(runs.Keys.Cast<Guid>()));
                 Assert.All(ids, id => Assert.NotNull(run.GetQRCode(ConfigurationId.Parse(id), 128)));
                 Assert.Null(run.GetQRCode(ConfigurationId.Parse("2-0"), 128));
+                Assert.Empty(unfinished);
             }
             finally
             {
