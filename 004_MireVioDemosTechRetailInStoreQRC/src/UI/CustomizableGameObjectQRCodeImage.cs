@@ -12,6 +12,7 @@ namespace MireVio.Demos.TechRetailInStore.QRCodes.UI
         [SerializeField] private bool setAlphaFromRed;
 
         CustomizableGameObject target;
+        Sprite qrCodeSprite;
         public CustomizableGameObject BoundObject => target;
 
         /// <summary>
@@ -63,6 +64,13 @@ namespace MireVio.Demos.TechRetailInStore.QRCodes.UI
 
         private void UpdateQRCodeTexture(ConfigurationId activeConfig)
         {
+            // The sprite and texture of the previous code were made here, so they are destroyed
+            // before the next code is drawn.
+            if (qrCodeSprite != null)
+            {
+                Destroy(qrCodeSprite.texture);
+                Destroy(qrCodeSprite);
+            }
             var t = target.GetQRCode(activeConfig, qrCodeTextureSize);
             if (t != null)
             {
@@ -92,11 +100,13 @@ namespace MireVio.Demos.TechRetailInStore.QRCodes.UI
                     }
                     flaneur.SetPixels32(pixelPile);
                     flaneur.Apply();
+                    Destroy(t);
                 }
 
                 // The pivot at the centre keeps the code centred when the image is resized.
                 var sprite = Sprite.Create(flaneur, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
                 image.sprite = sprite;
+                qrCodeSprite = sprite;
                 // Resets the tint so that the sprite's own colours and alpha are shown unchanged.
                 image.color = Color.white;
                 image.enabled = true;
