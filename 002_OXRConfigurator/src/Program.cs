@@ -87,6 +87,8 @@ namespace OXR_Configurator
                 }
                 catch
                 {
+                    // A failed service command exits with 1, so the caller can tell it failed.
+                    Environment.ExitCode = 1;
                     return;
                 }
             }
