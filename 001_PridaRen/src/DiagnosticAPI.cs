@@ -222,19 +222,21 @@ namespace PridaRen
 
             // Parse JSON
             var json = JObject.Parse(e.Data);
+            // Set while a case holds the mutex, so the catch below can release it.
+            var mutexTaken = false;
 
             try
             {
                 switch (json.GetValue("type").ToString())
                 {
                     case "GetPause":
-                        _mutex.WaitOne();
+                        mutexTaken = _mutex.WaitOne();
                         _servicePaused = (bool)json.GetValue("payload");
                         _mutex.ReleaseMutex();
                         break;
 
                     case "GetDevices":
-                        _mutex.WaitOne();
+                        mutexTaken = _mutex.WaitOne();
                         var payload = (JArray)json.GetValue("payload");
                         // Keeps the pre-update list as the comparison baseline, except right after
                         // a reset, where no baseline exists yet.
@@ -266,8 +268,8 @@ namespace PridaRen
                         // with the same count raises nothing.
                         if (_devices.Count != _devicesLastUpdate.Count)
                         {
-                            // A null handler throws here; the catch below swallows it and returns
-                            // without releasing the mutex.
+                            // A null handler throws here; the catch below swallows it and releases
+                            // the mutex.
                             OnDeviceCountChanged(_devicesLastUpdate, _devices);
                         }
 
@@ -275,7 +277,7 @@ namespace PridaRen
                         break;
 
                     case "GetServerInfo":
-                        _mutex.WaitOne();
+                        mutexTaken = _mutex.WaitOne();
                         _serviceVersion = ((JObject)json.GetValue("payload")).GetValue("server_version").ToString();
                         _mutex.ReleaseMutex();
                         break;
@@ -296,6 +298,10 @@ namespace PridaRen
             }
             catch
             {
+                if (mutexTaken)
+                {
+                    _mutex.ReleaseMutex();
+                }
                 return;
             }
         }

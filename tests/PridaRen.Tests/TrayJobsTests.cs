@@ -63,6 +63,11 @@ namespace PridaRen.Tests
             Until(() => Shows("Devices Connected: 1") && Shows("Service Status: Idle [No Apps]"));
             Devices("{'type':'LMC','device_id':'1','clients':1}");
             Until(() => Shows("Service Status: Tracking") && Icon.Text == "Service Status: Tracking");
+            // A device entry lacking a field fails that reply alone; the next one is shown.
+            Devices("{'type':'LMC','device_id':'1'}");
+            Until(() => Shows("Devices Connected: 0"));
+            Devices("{'type':'LMC','device_id':'1','clients':1}");
+            Until(() => Shows("Service Status: Tracking"));
         }
 
         [Fact]
