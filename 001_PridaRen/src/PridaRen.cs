@@ -165,8 +165,10 @@ namespace PridaRen
                 case PowerModes.Resume:
                     // A fresh API instance is created on resume and the device handler is
                     // subscribed to it again. The old instance's subscription is not carried over.
+                    // Clearing the running flag makes the next check connect the new instance.
                     _diagAPI = new DiagnosticAPI();
                     _diagAPI.OnDeviceCountChanged += OnDeviceCountChanged;
+                    _trackingServiceWasRunning = false;
                     break;
                 case PowerModes.Suspend:
                     _diagAPI = null;

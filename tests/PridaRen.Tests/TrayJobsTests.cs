@@ -71,6 +71,22 @@ namespace PridaRen.Tests
         }
 
         [Fact]
+        public void OnPowerResumeTheTrayConnectsAgain()
+        {
+            StartTray();
+            var timer = (System.Timers.Timer)Field(tray, "_checkTimer");
+            timer.Stop();
+            // The service restarts while the system resumes, and runs again by the tray's next check.
+            Power(PowerModes.Suspend);
+            service.Stop();
+            Power(PowerModes.Resume);
+            service.Start();
+            Devices("{'type':'LMC','device_id':'1','clients':0}");
+            timer.Start();
+            Until(() => Shows("Devices Connected: 1"));
+        }
+
+        [Fact]
         public void PauseTrackingPausesTheServiceAndResumeReturns()
         {
             StartTray();
@@ -193,6 +209,11 @@ namespace PridaRen.Tests
         {
             tray = new PridaRen();
             Until(() => Shows("Service Version: 1.0.0") && Items.Any(m => m.Text == "Pause Tracking" && m.Enabled));
+        }
+
+        void Power(PowerModes mode)
+        {
+            tray.GetType().GetMethod("OnPowerChange", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { null, new PowerModeChangedEventArgs(mode) });
         }
 
         // Installs the stand-in service from this folder (as "TrackingService.exe install" does) and stops it.
