@@ -274,6 +274,7 @@ namespace PridaRen
                 // Only the Running status counts as running. Starting, StopPending, Paused and the
                 // other states all show as stopped.
                 bool serviceIsRunning = trackingServiceController != null && (trackingServiceController == null || (trackingServiceController.Status == ServiceControllerStatus.Running));
+                trackingServiceController.Close();
 
                 // Key events - comment out or remove as necessary.
                 if ((serviceIsRunning != _trackingServiceWasRunning))
@@ -703,17 +704,21 @@ namespace PridaRen
         
         public static void Log(string log)
         {
-            _logs.Add($"[{DateTime.Now}] {log}");
-
-            int maxLogs = 150;
-            // Only the newest 150 entries are kept, and the oldest are dropped first. The whole
-            // file is rewritten on every call.
-            while (_logs.Count > maxLogs)
+            // Called from the UI, timer and API threads, so one call at a time.
+            lock (_logs)
             {
-                _logs.RemoveAt(0);
-            }
+                _logs.Add($"[{DateTime.Now}] {log}");
 
-            File.WriteAllLines(_configPath, _logs);
+                int maxLogs = 150;
+                // Only the newest 150 entries are kept, and the oldest are dropped first. The whole
+                // file is rewritten on every call.
+                while (_logs.Count > maxLogs)
+                {
+                    _logs.RemoveAt(0);
+                }
+
+                File.WriteAllLines(_configPath, _logs);
+            }
         }
     }
 
