@@ -272,14 +272,13 @@ namespace MireVio.Demos.TechRetailInStore
             // view.
             currentViewIndex = viewIndex;
             var handled = false;
-            // A callback that throws is logged and the default placement is used instead; its bool
-            // result is ignored.
+            // A callback that returns false, or throws (logged), leaves the placement to the
+            // default.
             if (setViewCallback != null)
             {
                 try
                 {
-                    setViewCallback.Invoke(camera, views[viewIndex]);
-                    handled = true;
+                    handled = setViewCallback.Invoke(camera, views[viewIndex]);
                 }
                 catch (System.Exception e)
                 {

@@ -232,6 +232,27 @@ namespace Retail.Tests
             Assert.Equal("Closed", band.state);
         }
 
+        private class DecliningHandler : StateHandler
+        {
+            public override System.Func<Transform, ViewableGameObject.ViewData, bool> CustomSetViewCallback => (camera, view) => false;
+        }
+
+        [Fact]
+        public void R6_ADeclinedViewCallbackFallsBackToTheDefaultPlacement()
+        {
+            var watch = Go("Watch");
+            var front = Go("Front Pose", watch).transform;
+            front.localPosition = new Vector3(0, 0, -2);
+            Add<DecliningHandler>(Go("Band", watch), "states", new[] { "Closed" });
+            var viewable = Add<ViewableGameObject>(watch, "views", new[] { new ViewableGameObject.ViewData { name = "Front", objectPosition = front, stateName = "Closed" } });
+            var camera = Go("Camera").transform;
+            watch.SetActive(true);
+
+            viewable.SetView(camera, "Front");
+
+            Assert.Equal(new Vector3(0, 0, -2), camera.position);
+        }
+
         [Fact]
         public void R13_DisplayActivatorOpensTheSecondDisplayAfterItsFrames()
         {
