@@ -213,7 +213,7 @@ namespace Retail.Tests
             sample.image.color = Blue;
             Outline(sample);
             Add<TextMeshProUGUI>(Go("Label", sample.gameObject));
-            Add<ViewableGameObjectButtonGroup>(bar, "selectionGroup", outlines, "sampleButton", Add<SetViewableViewButton>(sample.gameObject));
+            var group = Add<ViewableGameObjectButtonGroup>(bar, "selectionGroup", outlines, "sampleButton", Add<SetViewableViewButton>(sample.gameObject));
             root.SetActive(true);
             Player.RunFrames(1);
             var buttons = bar.GetComponentsInChildren<SetViewableViewButton>();
@@ -227,6 +227,12 @@ namespace Retail.Tests
             Assert.True(new Vector3(0, 270, 0) == camera.eulerAngles);
             Assert.Equal(("Open", "Open", "Side"), (band.state, lid.state, viewable.CurrentViewName));
             Assert.Equal(new[] { false, true }, buttons.Select(Outlined));
+            group.enabled = false;
+            group.enabled = true;
+            Assert.Equal(new[] { false, true }, buttons.Select(Outlined));
+            group.Bind(viewable);
+            Player.RunFrames(1);
+            Assert.Equal(new[] { false, true }, bar.GetComponentsInChildren<SetViewableViewButton>().Select(Outlined));
             viewable.ResetView();
             Assert.Equal(new Vector3(0, 1, -2), camera.position);
             Assert.Equal("Closed", band.state);

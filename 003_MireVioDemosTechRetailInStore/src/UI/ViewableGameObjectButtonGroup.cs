@@ -25,8 +25,10 @@ namespace MireVio.Demos.TechRetailInStore.UI {
         }
 
         private void OnEnable() {
-            // Before the first Bind there is no target, so the selection function is left unset.
+            // Before the first Bind there is no target, so the selection function is left unset;
+            // the view may have changed since the name was cached, so it is read again first.
             if(target != null) {
+                currentViewName = target.CurrentViewName;
                 selectionGroup.SetAutoUpdateFunction(ShouldBeSelected);
             }
         }
@@ -43,6 +45,9 @@ namespace MireVio.Demos.TechRetailInStore.UI {
             if(buttons != null) {
                 foreach(var button in buttons) {
                     if(button != null) {
+                        // Hidden at once so its outline leaves the selection group before the
+                        // rebind's AutoUpdate; Destroy only takes effect at the end of the frame.
+                        button.gameObject.SetActive(false);
                         Destroy(button.gameObject);
                     }
                 }
