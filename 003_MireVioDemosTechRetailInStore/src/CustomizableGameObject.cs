@@ -140,9 +140,11 @@ namespace MireVio.Demos.TechRetailInStore
 
         private void OnOptionChanged(CustomizablePart part)
         {
-            // Listens to every part in the scene, so changes to parts of other objects also raise
-            // this event.
-            onActiveConfigurationChanged?.Invoke(ActiveConfiguration);
+            // Listens to every part in the scene, so changes to parts of other objects are skipped.
+            if (parts.Contains(part))
+            {
+                onActiveConfigurationChanged?.Invoke(ActiveConfiguration);
+            }
         }
 
         /// <summary>
