@@ -35,6 +35,15 @@ namespace MireVio.Demos.TechRetailInStore.UI
             button.onClick.RemoveListener(OnClick);
         }
 
+        private void OnDestroy()
+        {
+            // A destroyed swatch stops listening to its part.
+            if (part != null)
+            {
+                part.onOptionChanged -= OnOptionChanged;
+            }
+        }
+
         public void Bind(CustomizablePart part, int optionIndex, Color color)
         {
             // Unsubscribes from the previous part so that rebinding does not leave a stale handler
