@@ -67,8 +67,11 @@ namespace MireVio.Demos.TechRetailInStore.UI
                 index++;
             }
             // Selects the first part so that the tray shows its colors. A target with no parts
-            // throws here, and Click does nothing if the button is inactive.
-            buttons[0].Click();
+            // has none to select, and Click does nothing if the button is inactive.
+            if (buttons.Length > 0)
+            {
+                buttons[0].Click();
+            }
         }
     }
 }
