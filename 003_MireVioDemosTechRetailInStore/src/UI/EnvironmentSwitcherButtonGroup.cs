@@ -92,11 +92,13 @@ namespace MireVio.Demos.TechRetailInStore.UI
         /// <param name="target">The switcher to bind.</param>
         public void Bind(EnvironmentSwitcher target)
         {
-            // Old buttons are destroyed before target.AllEnvironments is read, which throws if
-            // target is null, so the null branch below is never reached.
+            // A null target unbinds: the old buttons go, none are made, and the null branch below
+            // clears the selection rule.
             DeleteButtons();
             this.target = target;
-            var environmentList = new List<EnvironmentSwitcher.Environment>(target.AllEnvironments);
+            var environmentList = target == null
+                ? new List<EnvironmentSwitcher.Environment>()
+                : new List<EnvironmentSwitcher.Environment>(target.AllEnvironments);
             buttons = new EnvironmentSwitcherButton[environmentList.Count];
             var index = 0;
             foreach (var environment in environmentList)
