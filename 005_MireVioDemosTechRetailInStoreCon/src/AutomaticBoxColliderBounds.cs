@@ -92,9 +92,8 @@ namespace MireVio.Demos.TechRetailInStore.Controls
             bool includeTransformPivots,
             ref Bounds currentBounds)
         {
-            // Skips inactive objects and the collider's own object, so the collider never measures
-            // itself.
-            if (!gameObject.activeSelf || gameObject == boxCollider.gameObject)
+            // Skips inactive objects.
+            if (!gameObject.activeSelf)
             {
                 return currentBounds;
             }
@@ -140,13 +139,14 @@ namespace MireVio.Demos.TechRetailInStore.Controls
 
         private bool TryGetBounds(GameObject gameObject, out Bounds bounds)
         {
-            // A renderer wins over a collider on the same object.
+            // A renderer wins over a collider on the same object; the collider being sized is never
+            // taken, so it never measures itself.
             if (gameObject.TryGetComponent(out Renderer renderer))
             {
                 bounds = renderer.bounds;
                 return true;
             }
-            else if (gameObject.TryGetComponent(out Collider collider))
+            else if (gameObject.TryGetComponent(out Collider collider) && collider != boxCollider)
             {
                 bounds = collider.bounds;
                 return true;
