@@ -46,6 +46,19 @@ namespace MireVio.Demos.TechRetailInStore.Controls
 
                 Bounds bounds = CalculateBounds(target, recursive, includeTransformPivots);
 
+                // The bounds are gathered in world space; the collider's size and centre are in its
+                // own space, so the world box is taken there as the smallest box that holds it.
+                Transform space = boxCollider.transform;
+                Vector3 localSize = Vector3.zero;
+                for (int i = 0; i < 3; i++)
+                {
+                    Vector3 edge = Vector3.zero;
+                    edge[i] = bounds.size[i];
+                    edge = space.InverseTransformVector(edge);
+                    localSize += new Vector3(Mathf.Abs(edge.x), Mathf.Abs(edge.y), Mathf.Abs(edge.z));
+                }
+                bounds = new Bounds(space.InverseTransformPoint(bounds.center), localSize);
+
                 Vector3 size = bounds.size;
                 // Shrinks per axis; for example, bounds 2 x 1 x 4 at 0.8 give 1.6 x 0.8 x 3.2.
                 for (int i = 0; i < 3; i++)
@@ -54,9 +67,7 @@ namespace MireVio.Demos.TechRetailInStore.Controls
                 }
                 bounds.size = size;
 
-                // The size and centre are world-space bounds written straight into the collider's
-                // local fields, so this only lines up when the collider's transform has no offset,
-                // rotation or scale.
+                // Both are in the collider's own space, as its fields are.
                 boxCollider.size = bounds.size;
                 boxCollider.center = bounds.center;
             }

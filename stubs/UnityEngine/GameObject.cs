@@ -231,6 +231,9 @@ namespace UnityEngine
             if (was != gameObject.activeInHierarchy) Engine.Refresh(gameObject);
         }
 
+        public Vector3 InverseTransformPoint(Vector3 position) => InversePoint(position);
+        public Vector3 InverseTransformVector(Vector3 vector) => InversePoint(vector) - InversePoint(Vector3.zero);
+
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

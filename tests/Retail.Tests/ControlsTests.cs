@@ -225,6 +225,26 @@ namespace Retail.Tests
         }
 
         [Fact]
+        public void R12_ColliderWithNoSourceCoversItsOwnObjectInItsOwnSpace()
+        {
+            var root = Go("Watch");
+            root.transform.localPosition = new Vector3(0, 1, 0);
+            root.transform.localRotation = Quaternion.Euler(0, 90, 0);
+            root.transform.localScale = new Vector3(2, 2, 2);
+            var box = Add<BoxCollider>(root);
+            var face = Add<MeshRenderer>(Go("Face", root));
+            face.transform.localPosition = new Vector3(1, 0, 0);
+            foreach (var r in new[] { Add<MeshRenderer>(root), face }) r.localBounds = new Bounds(Vector3.zero, new Vector3(2, 1, 4));
+            Add<AutomaticBoxColliderBounds>(root, "boxCollider", box);
+            root.SetActive(true);
+            Player.RunFrames(1);
+
+            // In the watch's own space the renderers span x -1..2, y -0.5..0.5, z -2..2; the size is 80% of that.
+            Assert.True(Near(new Vector3(2.4f, 0.8f, 3.2f), box.size));
+            Assert.True(Near(new Vector3(0.5f, 0, 0), box.center));
+        }
+
+        [Fact]
         public void R1_DoTweenEnablerFadesAPartsColourToThePreset()
         {
             var root = Go("Watch");
