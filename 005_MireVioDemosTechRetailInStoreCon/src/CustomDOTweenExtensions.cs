@@ -38,9 +38,9 @@ namespace MireVio.Demos.TechRetailInStore.Controls
             {
                 Vector3 originPosition = pivot.position;
                 revolve.startPosition = originPosition;
-                // Offset fixed at start; each step rotates this original offset, so the radius
-                // stays constant.
-                revolve.startDelta = target.position - originPosition;
+                // Offset fixed at start, in the target's start rotation; each step rotates this
+                // original offset, so the radius stays constant.
+                revolve.startDelta = Quaternion.Inverse(target.rotation) * (target.position - originPosition);
             }
             else
             {
@@ -57,8 +57,8 @@ namespace MireVio.Demos.TechRetailInStore.Controls
                     setter: rotation =>
                     {
                         revolve.currentRotation = rotation;
-                        // The whole rotation is applied to the start offset, so the orbit assumes
-                        // the target starts near identity rotation.
+                        // The whole rotation is applied to the start offset, which is kept in the
+                        // start rotation, so the orbit starts where the target is.
                         target.position = revolve.startPosition + rotation * revolve.startDelta;
                         target.rotation = rotation;
                     },
