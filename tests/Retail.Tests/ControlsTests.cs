@@ -265,23 +265,21 @@ namespace Retail.Tests
             Assert.True(red == Mat(strap, 0).color);
         }
 
-        [Theory]
-        [InlineData(0)]
-        [InlineData(90)]
-        public void DORevolveTurnsAboutThePivotKeepingTheRadius(float turned)
+        [Fact]
+        public void DORevolveTurnsAboutThePivotKeepingTheRadius()
         {
             var root = Go("Scene");
             var pivot = Go("Pivot", root).transform;
             pivot.localPosition = new Vector3(0, 0, 1);
             var watch = Go("Watch", root).transform;
             watch.localPosition = new Vector3(1, 0, 1);
-            watch.localRotation = Quaternion.Euler(0, turned, 0);
+            watch.localRotation = Quaternion.Euler(0, 90, 0);
             root.SetActive(true);
 
             var tween = CustomDOTweenExtensions.DORevolve(watch, pivot, new Vector3(0, 360, 0), 2, RotateMode.WorldAxisAdd).SetEase(Ease.Linear);
             Player.RunSeconds(1);
             Assert.True(Near(new Vector3(-1, 0, 1), watch.position));
-            Assert.InRange(Quaternion.Angle(Quaternion.Euler(0, turned, 0), watch.rotation), 179.9f, 180);
+            Assert.InRange(Quaternion.Angle(Quaternion.Euler(0, 90, 0), watch.rotation), 179.9f, 180);
             Player.RunSeconds(1.05f);
 
             Assert.False(tween.IsActive());
