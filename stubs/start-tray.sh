@@ -4,7 +4,7 @@
 # ImagePath in Mono's registry), stops one left running by an earlier start, and starts the tray there.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-for project in 001_PridaRen/PridaRen.csproj 002_OXRConfigurator/Elevator.csproj \
+for project in PridaRen/PridaRen.csproj OXR_Configurator/Elevator.csproj \
   stubs/TrackingService/TrackingService.csproj stubs/ControlPanel/ControlPanel.csproj; do
   dotnet build -nologo -v q "$project"
 done
@@ -16,9 +16,9 @@ if [ -f "$assets/Elevator.exe" ]; then
 fi
 rm -rf "$install"
 mkdir -p "$assets" "$install/TrackingService"
-cp -r 001_PridaRen/bin/Debug/net48/. "$install/"
+cp -r PridaRen/bin/Debug/net48/. "$install/"
 cp -r stubs/ControlPanel/bin/Debug/net48/. "$install/UnityApp/"
-cp -r 002_OXRConfigurator/bin/Debug/net48/. "$assets/"
+cp -r OXR_Configurator/bin/Debug/net48/. "$assets/"
 cp -r stubs/TrackingService/bin/Debug/net48/. "$install/TrackingService/"
 # Mono 6.8 ignores MONO_IOMAP: Process.Start turns backslashes into folders, but File.Exists takes the
 # name as written, so the Control Panel the tray checks for is also there under that name.
