@@ -71,40 +71,40 @@ namespace MireVio.Demos.TechRetailInStore.QRCodes.UI
                 Destroy(qrCodeSprite.texture);
                 Destroy(qrCodeSprite);
             }
-            var t = target.GetQRCode(activeConfig, qrCodeTextureSize);
-            if (t != null)
+            var qrCode = target.GetQRCode(activeConfig, qrCodeTextureSize);
+            if (qrCode != null)
             {
-                var flaneur = t;
+                var texture = qrCode;
                 // A new texture is built only when a change is needed, so the source texture
                 // returned by GetQRCode is never modified.
                 if (flipRGB == true || setAlphaFromRed == true)
                 {
-                    flaneur = new Texture2D(t.width, t.height);
-                    var pixelPile = t.GetPixels32();
-                    for (int i = 0; i < pixelPile.Length; i++)
+                    texture = new Texture2D(qrCode.width, qrCode.height);
+                    var pixels = qrCode.GetPixels32();
+                    for (int i = 0; i < pixels.Length; i++)
                     {
                         if (flipRGB == true)
                         {
                             // Inverts each channel; for example 0 becomes 255 and 200 becomes 55.
-                            pixelPile[i].r = (byte)(255 - pixelPile[i].r);
-                            pixelPile[i].g = (byte)(255 - pixelPile[i].g);
-                            pixelPile[i].b = (byte)(255 - pixelPile[i].b);
+                            pixels[i].r = (byte)(255 - pixels[i].r);
+                            pixels[i].g = (byte)(255 - pixels[i].g);
+                            pixels[i].b = (byte)(255 - pixels[i].b);
                         }
 
                         if (setAlphaFromRed == true)
                         {
                             // Runs after inversion, so with both options on the alpha follows the
                             // inverted red: pixels that were dark become opaque.
-                            pixelPile[i].a = pixelPile[i].r;
+                            pixels[i].a = pixels[i].r;
                         }
                     }
-                    flaneur.SetPixels32(pixelPile);
-                    flaneur.Apply();
-                    Destroy(t);
+                    texture.SetPixels32(pixels);
+                    texture.Apply();
+                    Destroy(qrCode);
                 }
 
                 // The pivot at the centre keeps the code centred when the image is resized.
-                var sprite = Sprite.Create(flaneur, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
+                var sprite = Sprite.Create(texture, new Rect(0, 0, qrCode.width, qrCode.height), new Vector2(0.5f, 0.5f));
                 image.sprite = sprite;
                 qrCodeSprite = sprite;
                 // Resets the tint so that the sprite's own colours and alpha are shown unchanged.
