@@ -246,7 +246,7 @@ namespace PridaRen
                         }
 
                         _devices.Clear();
-                        for (var i = 0; i < ((JContainer)payload).Count; ++i)
+                        for (var i = 0; i < payload.Count; ++i)
                         {
                             var subObject = (JObject)payload[i];
                             _devices.Add(new LeapDevice

@@ -273,7 +273,7 @@ namespace PridaRen
                 ServiceController trackingServiceController = new ServiceController(_prp_TrackingServiceName);
                 // Only the Running status counts as running. Starting, StopPending, Paused and the
                 // other states all show as stopped.
-                bool serviceIsRunning = trackingServiceController != null && (trackingServiceController == null || (trackingServiceController.Status == ServiceControllerStatus.Running));
+                bool serviceIsRunning = trackingServiceController.Status == ServiceControllerStatus.Running;
                 trackingServiceController.Close();
 
                 // Key events - comment out or remove as necessary.
