@@ -593,8 +593,8 @@ namespace PridaRen
         // Service elevated control functions.
         private enum ElevatedCommand
         {
-            OpenXrDefault,
-            OpenXrAlternate,
+            OXR1,
+            OXR0,
             RESTARTSERVICE,
             STARTSERVICE,
             STOPSERVICE
