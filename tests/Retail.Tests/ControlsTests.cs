@@ -11,7 +11,7 @@ using Target = MireVio.Demos.TechRetailInStore.ColorPresetCustomizablePart.Runti
 
 namespace Retail.Tests
 {
-    /// <summary>Jobs R9-R12, AnimateWatchBand (R6) and the colour fade (R1) of 005 as a scene joins its components.</summary>
+    /// <summary>The jobs of MireVio.Demos.TechRetailInStore.Controls (hand control, key toggler, transform setter, collider bounds, watch band views, colour fade) as a scene joins its components.</summary>
     public class ControlsTests : Scene
     {
         private Transform target, left, right;
@@ -46,7 +46,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R9_OnlyATouchingHandsMovementTurnsTheTarget()
+        public void OnlyATouchingHandsMovementTurnsTheTarget()
         {
             HandScene().SetActive(true);
             left.gameObject.SetActive(true);
@@ -65,7 +65,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R9_TwoHandsScaleWithinTheRangeAboutTheCameraAndLeavingResetsIt()
+        public void TwoHandsScaleWithinTheRangeAboutTheCameraAndLeavingResetsIt()
         {
             HandScene().SetActive(true);
             left.gameObject.SetActive(true);
@@ -90,7 +90,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R9_IdleResetsThenRevolvesAfterFourQuietSecondsAndStopsWhenAHandComes()
+        public void IdleResetsThenRevolvesAfterFourQuietSecondsAndStopsWhenAHandComes()
         {
             HandScene().SetActive(true);
             target.position = new Vector3(1, 0, 1);
@@ -114,7 +114,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R6_WatchBandTweensTheWatchToTheViewAndSwingsItsParts()
+        public void WatchBandTweensTheWatchToTheViewAndSwingsItsParts()
         {
             var root = HandScene();
             var side = Go("Side Pose", root).transform;
@@ -158,7 +158,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R10_KeyTogglerSetsItsObjectsAtStartAndFlipsThemOnItsKeyOnly()
+        public void KeyTogglerSetsItsObjectsAtStartAndFlipsThemOnItsKeyOnly()
         {
             var root = Go("Scene");
             var lamp = Go("Lamp", root);
@@ -177,7 +177,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R11_TransformSetterSnapsItsTargetsBackOnEachEnable()
+        public void TransformSetterSnapsItsTargetsBackOnEachEnable()
         {
             var root = Go("Scene");
             var lid = Go("Lid", root).transform;
@@ -203,7 +203,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R12_ColliderBoundsCoverTheActiveChildRenderersShrunkByThePercentage()
+        public void ColliderBoundsCoverTheActiveChildRenderersShrunkByThePercentage()
         {
             var root = Go("Watch");
             var box = Add<BoxCollider>(root);
@@ -225,7 +225,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R12_ColliderWithNoSourceCoversItsOwnObjectInItsOwnSpace()
+        public void ColliderWithNoSourceCoversItsOwnObjectInItsOwnSpace()
         {
             var root = Go("Watch");
             root.transform.localPosition = new Vector3(0, 1, 0);
@@ -245,7 +245,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R1_DoTweenEnablerFadesAPartsColourToThePreset()
+        public void DoTweenEnablerFadesAPartsColourToThePreset()
         {
             var root = Go("Watch");
             var strap = Add<MeshRenderer>(Go("Strap", root));

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Retail.Tests
 {
-    /// <summary>Jobs R7 and R8 of 004.</summary>
+    /// <summary>The QR code jobs of MireVio.Demos.TechRetailInStore.QRCodes: the active configuration's code and capture.</summary>
     public class QRCodeTests : Scene
     {
         private static CustomizableGameObject Product(GameObject root, BlocksHologramDictionary codes, params int[] optionCounts)
@@ -41,7 +41,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R7_QRImageShowsTheActiveConfigurationsCodeAndHidesWithoutOne()
+        public void QRImageShowsTheActiveConfigurationsCodeAndHidesWithoutOne()
         {
             var codes = ScriptableObject.CreateInstance<BlocksHologramDictionary>();
             codes.Add(ConfigurationId.Parse("0"), new HologramData { permalink = "https://blocks.local/holograms/zero" });
@@ -77,7 +77,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R8_CaptureWritesAPngPerConfigurationAndFillsTheRunsDictionary()
+        public void CaptureWritesAPngPerConfigurationAndFillsTheRunsDictionary()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             var previous = Directory.GetCurrentDirectory();

@@ -11,7 +11,7 @@ using Target = MireVio.Demos.TechRetailInStore.ColorPresetCustomizablePart.Runti
 
 namespace Retail.Tests
 {
-    /// <summary>Jobs R1-R6 and R13 of 003 as a scene joins its components.</summary>
+    /// <summary>The jobs of MireVio.Demos.TechRetailInStore (colours, configurations, cycler, environments, customisation UI, views, displays) as a scene joins its components.</summary>
     public class RetailJobTests : Scene
     {
         private static readonly Color Red = new Color(1, 0, 0), Blue = new Color(0, 0, 1);
@@ -20,7 +20,7 @@ namespace Retail.Tests
             Add<ColorPresetCustomizablePart>(Go(name, parent), "presetColors", colors);
 
         [Fact]
-        public void R1_ColourPartPaintsItsTargetsOwnMaterialsAndSkipsABadSlot()
+        public void ColourPartPaintsItsTargetsOwnMaterialsAndSkipsABadSlot()
         {
             var root = Go("Watch");
             var shared = new Material { name = "Metal" };
@@ -47,7 +47,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R2_ActiveConfigurationAppliesIdsAndReportsChanges()
+        public void ActiveConfigurationAppliesIdsAndReportsChanges()
         {
             var root = Go("Watch");
             var parts = new[] { Part(root, "A", Color.white, Red, Blue), Part(root, "B", Color.white, Red), Part(root, "C", Color.white, Red) };
@@ -69,7 +69,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R3_CyclerStepsEachIntervalWrapsAndStopsWhenHidden()
+        public void CyclerStepsEachIntervalWrapsAndStopsWhenHidden()
         {
             var root = Go("Watch");
             var part = Part(root, "Colour", Color.white, Red, Blue);
@@ -91,7 +91,7 @@ namespace Retail.Tests
         private static EnvironmentSwitcher.Environment Env(GameObject scene) => new EnvironmentSwitcher.Environment { name = scene.name, sceneObject = scene };
 
         [Fact]
-        public void R4_EnvironmentButtonShowsItsEnvironmentOutlineAndMenuAndRebinds()
+        public void EnvironmentButtonShowsItsEnvironmentOutlineAndMenuAndRebinds()
         {
             var root = Go("Scene");
             var studio = Go("Studio", root);
@@ -133,7 +133,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R5_PartButtonsFillTheTrayAndASwatchAppliesAndOutlinesItsColour()
+        public void PartButtonsFillTheTrayAndASwatchAppliesAndOutlinesItsColour()
         {
             var root = Go("Scene");
             var watch = Go("Watch", root);
@@ -184,7 +184,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R6_ViewButtonsMoveTheCameraSetStatesAndOutlineTheView()
+        public void ViewButtonsMoveTheCameraSetStatesAndOutlineTheView()
         {
             var root = Go("Scene");
             var camera = Add<HologramCamera>(Go("Camera", root)).transform;
@@ -244,7 +244,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R6_ADeclinedViewCallbackFallsBackToTheDefaultPlacement()
+        public void ADeclinedViewCallbackFallsBackToTheDefaultPlacement()
         {
             var watch = Go("Watch");
             var front = Go("Front Pose", watch).transform;
@@ -260,7 +260,7 @@ namespace Retail.Tests
         }
 
         [Fact]
-        public void R13_DisplayActivatorOpensTheSecondDisplayAfterItsFrames()
+        public void DisplayActivatorOpensTheSecondDisplayAfterItsFrames()
         {
             var root = Go("Scene");
             Add<DisplayActivator>(root, "delayFrames", 2);
